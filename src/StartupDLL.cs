@@ -11,7 +11,7 @@ namespace InQuikModule
         /// <summary>
         /// Используется только для уведомления о том, что нужно остановить основной цикл
         /// </summary>
-        private static int _runServer = 0;
+        private static int _stopRequested = 0;
 
         /// <summary>
         /// Held in static fields so the delegates, and the native thunks Lua keeps pointers to,
@@ -49,7 +49,7 @@ namespace InQuikModule
         /// </summary>
         private static int forLua_OnClose(IntPtr L)
         {
-            Interlocked.Exchange(ref _runServer, 1);
+            Interlocked.Exchange(ref _stopRequested, 1);
             return 0;
         }
 
@@ -60,7 +60,7 @@ namespace InQuikModule
         /// </summary>
         private static int forLua_OnStop(IntPtr L)
         {
-            Interlocked.Exchange(ref _runServer, 1);
+            Interlocked.Exchange(ref _stopRequested, 1);
             return 0;
         }        
 
@@ -71,12 +71,12 @@ namespace InQuikModule
         {
             // Polls every 100 ms so the stop flag set by the event handlers is seen within about
             // that delay.
-            while (_runServer == 0)
+            while (_stopRequested == 0)
             {
                 Thread.Sleep(100);
             }
             // Reset so a later run of main waits again instead of returning at once.
-            Interlocked.Exchange(ref _runServer, 0);
+            Interlocked.Exchange(ref _stopRequested, 0);
             return 0;
         }
     }
