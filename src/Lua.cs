@@ -79,7 +79,7 @@ namespace InQuikModule
         public static extern void lua_remove(IntPtr luaState, int index);
 
         [DllImport("qlua.dll", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void lua_insert(IntPtr luaState, int newTop);
+        public static extern void lua_insert(IntPtr luaState, int index);
 
         /// <summary>
         /// Errors raised inside the called function propagate as a Lua error across the managed
@@ -95,12 +95,12 @@ namespace InQuikModule
         public static extern int lua_pcall(IntPtr L, int nargs, int nresults, int errfunc);
 
         /// <summary>
-        /// Despite the parameter name, idx is a count of values to remove from the top, not a stack
-        /// index. With 5 values and idx 2 the new top is 3.
+        /// n is a count of values to remove from the top, not a stack index. With 5 values and n 2
+        /// the new top is 3.
         /// </summary>
-        public static void lua_pop(IntPtr L, int idx)
+        public static void lua_pop(IntPtr L, int n)
         {
-            lua_settop(L, lua_gettop(L) - idx);
+            lua_settop(L, lua_gettop(L) - n);
         }
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
