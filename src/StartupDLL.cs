@@ -24,7 +24,7 @@ namespace InQuikModule
         /// <summary>
         /// Регистрация обработчиков событий
         /// </summary>
-        [DllExport("luaopen_InQuikModule", CallingConvention = System.Runtime.InteropServices.CallingConvention.Cdecl)]
+        [DllExport("luaopen_InQuikModule", CallingConvention = CallingConvention.Cdecl)]
         public static int InQuikModuleStartUp(IntPtr L)
         {
 
