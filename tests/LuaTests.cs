@@ -1,17 +1,15 @@
 using System;
 using System.Runtime.InteropServices;
+using QuikHost;
 using Xunit;
 using static InQuikModule.Lua;
 
 public class LuaTests
 {
-    [DllImport("qlua.dll", CallingConvention = CallingConvention.Cdecl)]
-    static extern IntPtr luaL_newstate();
-
     [Fact]
     public void PushedValuesArePoppedByCountAndStringsComeBackWithLength()
     {
-        IntPtr L = luaL_newstate();
+        IntPtr L = new Terminal().L;
         lua_pushnumber(L, 1.5);
         lua_pushinteger(L, 7);
         lua_pushnil(L);
